@@ -127,7 +127,7 @@ namespace Sdp5ProgrammerCL
             }
             catch (Exception e)
             {
-                Console.WriteLine(e.Message + "Programming Failed");
+                Console.WriteLine(e.Message + " Programming Failed");
                 Environment.Exit(1);
             }
         }

@@ -2,6 +2,8 @@
 /// Description: base class for a comm port
 //========================================================================================================================
 using System;
+using System.IO;
+using System.Threading;
 
 namespace Sdp5ProgrammerCL
 {
@@ -26,5 +28,28 @@ namespace Sdp5ProgrammerCL
         public abstract void ClosePort();
         public abstract void Dispose();
         public abstract bool IsOpen { get; }
+
+        /// <summary>
+        /// Hands each line read from stream, without CR/LF, to receiver until the port closes.
+        /// </summary>
+        protected void StartReader(Stream stream, InterfaceGet receiver)
+        {
+            Thread reader = new Thread(() =>
+            {
+                try
+                {
+                    StreamReader lines = new StreamReader(stream);
+                    string line;
+                    while ((line = lines.ReadLine()) != null)
+                        receiver.ProcessResponse(line);
+                }
+                catch (Exception)
+                {
+                    // the port was closed
+                }
+            });
+            reader.IsBackground = true;
+            reader.Start();
+        }
     }
 }

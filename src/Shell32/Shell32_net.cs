@@ -38,4 +38,14 @@ namespace Shell32
         [DispId(0x60020007)]
         bool IsLink { [MethodImpl(MethodImplOptions.InternalCall), DispId(0x60020007)] get; }
     }
+
+    /// <summary>
+    /// The link that FolderItem.GetLink returns; Path is the link's target.
+    /// </summary>
+    [ComImport, TypeIdentifier, Guid("88A05C00-F000-11CE-8350-444553540000")]
+    public interface ShellLinkObject
+    {
+        [DispId(0x60020000)]
+        string Path { [MethodImpl(MethodImplOptions.InternalCall), DispId(0x60020000)] [return: MarshalAs(UnmanagedType.BStr)] get; }
+    }
 }
